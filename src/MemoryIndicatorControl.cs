@@ -177,14 +177,14 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                 return new Rectangle();
                 
             // Fills inside the 1-pixel border. The multiplication comes before the division to
-            // keep precision: 98 * 300 / 1000 = 29 pixels. A very large free value could overflow
-            // int.
+            // keep precision: 98 * 300 / 1000 = 29 pixels. It is done in long, as free memory in
+            // kB times the width passes int on a machine of some GB.
             return new Rectangle()
             {
                 X = 1,
                 Y = 1,
                 Height = this.Height - 2,
-                Width = (this.Width - 2) * _free / _total
+                Width = (int)((long)(this.Width - 2) * _free / _total)
             };
         }
     }

@@ -310,6 +310,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
             // result without a check.
             _tpsProdScrLaunch = GetLaunchServicesByReflection();
             _tpsProdScrLaunch.RegisterProdScr(this);
+            _attention = new ProductionScreenAttention();
             TafReflector.SubscribeCategory(null, new TafReflectorEventHandler(ReflectorMessage), "TASK BAR ITEM", "PRODUCTION SCREEN");
             TafReflector.DecactivateTafCloseButton();
             Control frame = GetMainFrame(this);

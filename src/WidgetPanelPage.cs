@@ -482,7 +482,8 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 
     /// <summary>
     /// On the desktop framework the handlers live in the control's private Events list, keyed by
-    /// static objects on Control (EventMouseDown, EventMouseUp, EventClick). The combined delegate
+    /// static objects on Control (EventMouseDown, EventMouseUp, EventClick; under Mono
+    /// MouseDownEvent, MouseUpEvent, ClickEvent). The combined delegate
     /// is stored and then removed from the list. A missing field or property makes the reflection
     /// calls throw, and Install catches that per widget.
     /// </summary>
@@ -492,7 +493,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 
       foreach (Control control in inControl)
       {
-        FieldDontCare = typeof(Control).GetField("EventMouseDown", BindingFlags.NonPublic | BindingFlags.Static);
+        FieldDontCare = typeof(Control).GetField("EventMouseDown", BindingFlags.NonPublic | BindingFlags.Static) ?? typeof(Control).GetField("MouseDownEvent", BindingFlags.NonPublic | BindingFlags.Static);
         object key = FieldDontCare.GetValue(control);
         PropertyInfo p = control.GetType().GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance);
         System.ComponentModel.EventHandlerList myEventList = (System.ComponentModel.EventHandlerList)p.GetValue(control, null);
@@ -504,7 +505,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
         // RemoveHandler is called even when no handler exists; with a null value nothing is
         // removed.
         myEventList.RemoveHandler(key, myEventList[key]);
-        FieldDontCare = typeof(Control).GetField("EventMouseUp", BindingFlags.NonPublic | BindingFlags.Static);
+        FieldDontCare = typeof(Control).GetField("EventMouseUp", BindingFlags.NonPublic | BindingFlags.Static) ?? typeof(Control).GetField("MouseUpEvent", BindingFlags.NonPublic | BindingFlags.Static);
         key = FieldDontCare.GetValue(control);
         p = control.GetType().GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance);
         myEventList = (System.ComponentModel.EventHandlerList)p.GetValue(control, null);
@@ -514,7 +515,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
           _mouseUps.Add(control, del);
         }
         myEventList.RemoveHandler(key, myEventList[key]);
-        FieldDontCare = typeof(Control).GetField("EventClick", BindingFlags.NonPublic | BindingFlags.Static);
+        FieldDontCare = typeof(Control).GetField("EventClick", BindingFlags.NonPublic | BindingFlags.Static) ?? typeof(Control).GetField("ClickEvent", BindingFlags.NonPublic | BindingFlags.Static);
         key = FieldDontCare.GetValue(control);
         p = control.GetType().GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance);
         myEventList = (System.ComponentModel.EventHandlerList)p.GetValue(control, null);
