@@ -1,7 +1,6 @@
 namespace DRAVEVIO.Robotics.ProductionScreen.Base {
     using System;
     using System.Collections.Generic;
-    using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;
 
@@ -85,17 +84,17 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Base {
         }
 
         /// <summary>
-        /// The value of one signal or RAPID data as a binding source; a change from another thread
-        /// reaches the widget on its own thread.
+        /// The value of one signal or RAPID data as a binding source (ValueChanged tells the binding
+        /// of a change); a change from another thread reaches the widget on its own thread.
         /// </summary>
-        private class ControllerValue : INotifyPropertyChanged {
+        private class ControllerValue {
             private Control _owner;
 
             internal ControllerValue(Control owner) {
                 _owner = owner;
             }
 
-            public event PropertyChangedEventHandler PropertyChanged;
+            public event EventHandler ValueChanged;
 
             internal Func<object> Read { get; set; }
 
@@ -108,8 +107,8 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Base {
                     if (_owner.IsHandleCreated) {
                         _owner.BeginInvoke(new MethodInvoker(OnChanged));
                     }
-                } else if (PropertyChanged != null) {
-                    PropertyChanged(this, new PropertyChangedEventArgs("Value"));
+                } else if (ValueChanged != null) {
+                    ValueChanged(this, EventArgs.Empty);
                 }
             }
         }

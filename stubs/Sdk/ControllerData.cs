@@ -23,7 +23,7 @@ namespace DRAVEVIO.Robotics.Controllers {
         private readonly string _file;
         private readonly List<string[]> _lines = new List<string[]>();
         private ControllerState _state = ControllerState.MotorsOff;
-        private DateTime _lastWrite;
+        private string _lastText;
         private Timer _pollTimer;
 
         /// <summary>
@@ -135,8 +135,8 @@ namespace DRAVEVIO.Robotics.Controllers {
             if (!File.Exists(_file)) {
                 return;
             }
-            _lastWrite = File.GetLastWriteTimeUtc(_file);
-            foreach (string line in File.ReadAllLines(_file)) {
+            _lastText = File.ReadAllText(_file);
+            foreach (string line in _lastText.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)) {
                 string[] parts = line.Trim().Split(new char[] { ' ', '\t' }, 3, StringSplitOptions.RemoveEmptyEntries);
                 if (parts.Length == 2 && parts[0] == "state") {
                     _state = (ControllerState)Enum.Parse(typeof(ControllerState), parts[1], true);
@@ -153,12 +153,12 @@ namespace DRAVEVIO.Robotics.Controllers {
             foreach (string[] entry in _lines) {
                 text.Add(string.Join(" ", entry));
             }
-            File.WriteAllLines(_file, text.ToArray());
-            _lastWrite = File.GetLastWriteTimeUtc(_file);
+            _lastText = string.Join("\n", text.ToArray()) + "\n";
+            File.WriteAllText(_file, _lastText);
         }
 
         /// <summary>
-        /// Reads the file again when another program has written it, and tells of each value that
+        /// Reads the file again when another program has changed it, and tells of each value that
         /// changed.
         /// </summary>
         private void Poll(object state) {
@@ -166,7 +166,7 @@ namespace DRAVEVIO.Robotics.Controllers {
             List<string> rapids = new List<string>();
             try {
                 lock (this) {
-                    if (!File.Exists(_file) || File.GetLastWriteTimeUtc(_file) == _lastWrite) {
+                    if (!File.Exists(_file) || File.ReadAllText(_file) == _lastText) {
                         return;
                     }
                     Dictionary<string, string> before = new Dictionary<string, string>();
@@ -187,8 +187,13 @@ namespace DRAVEVIO.Robotics.Controllers {
                 Console.Error.WriteLine("Controller: failed to read {0}: {1}", _file, e.Message);
                 return;
             }
-            signals.ForEach(delegate(string name) { Raise(SignalChanged, name); });
-            rapids.ForEach(delegate(string name) { Raise(RapidChanged, name); });
+            // A subscriber's exception is reported here, as it has no caller on this thread.
+            try {
+                signals.ForEach(delegate(string name) { Raise(SignalChanged, name); });
+                rapids.ForEach(delegate(string name) { Raise(RapidChanged, name); });
+            } catch (Exception e) {
+                Console.Error.WriteLine("Controller: a change handler failed: " + e);
+            }
         }
 
         private void Raise(EventHandler<string> handler, string name) {
