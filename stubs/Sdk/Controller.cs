@@ -94,15 +94,18 @@ namespace DRAVEVIO.Robotics.Controllers {
     }
 
     /// <summary>
-    /// One RAPID data of the controller, with its value as text.
+    /// One RAPID data of the controller, with its value as text; ValueChanged comes as a signal's
+    /// Changed does.
     /// </summary>
     public class RapidData : IDisposable {
         private ControllerData _data;
         private string _name;
+        private System.Threading.SynchronizationContext _context;
 
         internal RapidData(ControllerData data, string name) {
             _data = data;
             _name = name;
+            _context = System.Threading.SynchronizationContext.Current;
             _data.RapidChanged += Data_RapidChanged;
         }
 
@@ -113,8 +116,12 @@ namespace DRAVEVIO.Robotics.Controllers {
         }
 
         private void Data_RapidChanged(object sender, string name) {
-            if (name == _name && ValueChanged != null) {
-                ValueChanged(this, EventArgs.Empty);
+            if (name == _name) {
+                ControllerData.Deliver(_context, delegate {
+                    if (ValueChanged != null) {
+                        ValueChanged(this, EventArgs.Empty);
+                    }
+                });
             }
         }
 

@@ -196,6 +196,17 @@ namespace DRAVEVIO.Robotics.Controllers {
             }
         }
 
+        /// <summary>
+        /// Runs an event later on the context's thread, or at once where there is no context.
+        /// </summary>
+        internal static void Deliver(SynchronizationContext context, SendOrPostCallback callback) {
+            if (context != null) {
+                context.Post(callback, null);
+            } else {
+                callback(null);
+            }
+        }
+
         private void Raise(EventHandler<string> handler, string name) {
             if (handler != null) {
                 handler(this, name);

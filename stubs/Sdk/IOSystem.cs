@@ -3,6 +3,7 @@
 // when the value really changes, for a write from this process or from another program.
 namespace DRAVEVIO.Robotics.Controllers.IOSystemDomain {
     using System;
+    using System.Threading;
 
     public delegate void SignalChangedEventHandler(object sender, SignalChangedEventArgs e);
 
@@ -56,13 +57,19 @@ namespace DRAVEVIO.Robotics.Controllers.IOSystemDomain {
         }
     }
 
+    /// <summary>
+    /// A signal; Changed comes, as the controller's events do, after the write that caused it: on
+    /// the thread that got the signal, through its synchronization context, where it has one.
+    /// </summary>
     public abstract class Signal : IDisposable {
         private ControllerData _data;
         private string _name;
+        private SynchronizationContext _context;
 
         internal Signal(ControllerData data, string name) {
             _data = data;
             _name = name;
+            _context = SynchronizationContext.Current;
             _data.SignalChanged += Data_SignalChanged;
         }
 
@@ -74,10 +81,16 @@ namespace DRAVEVIO.Robotics.Controllers.IOSystemDomain {
         }
 
         private void Data_SignalChanged(object sender, string name) {
-            SignalChangedEventHandler handler = Changed;
-            if (name == _name && handler != null) {
-                handler(this, new SignalChangedEventArgs(new SignalState(Value)));
+            if (name != _name) {
+                return;
             }
+            SignalChangedEventArgs e = new SignalChangedEventArgs(new SignalState(Value));
+            ControllerData.Deliver(_context, delegate {
+                SignalChangedEventHandler handler = Changed;
+                if (handler != null) {
+                    handler(this, e);
+                }
+            });
         }
 
         public void Dispose() {
