@@ -62,10 +62,6 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk {
             get { return _view != null && _view.Visible; }
         }
 
-        public Control TaskBarItem {
-            get { return _item; }
-        }
-
         public bool ItemBlinking {
             get { return _blinkTimer.Enabled; }
         }
