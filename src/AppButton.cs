@@ -384,6 +384,10 @@ namespace DRAVEVIO.Robotics.ProductionScreen
             // If this is a place holder. No further work is needed.
             if (IsPlaceHolder) return false;
 
+            // The handle is made here, whatever page is shown, so that Invoke works for the
+            // preload and the signal handlers of a button that is not on the panel.
+            if (!IsHandleCreated) CreateHandle();
+
             // Signals are looked up only when a name is configured. Without one, that state stays
             // false and its border is never drawn.
             if (!string.IsNullOrEmpty(_appInfo.AlertSignalName))
@@ -567,6 +571,9 @@ namespace DRAVEVIO.Robotics.ProductionScreen
             _alertedState = newSignalState.Value != 0.0f;
 
             Invalidate();
+
+            // Inform the IndicatorLamp
+            AppButtonPanel._this.DispatchStateChange();
         }
 
         /// <summary>
@@ -580,14 +587,14 @@ namespace DRAVEVIO.Robotics.ProductionScreen
             _errorState = newSignalState.Value != 0.0f;
             // Show red button if error
             Invoke(new EventHandler((a,b)=>{
-                                           AppButtonPanel parent = Parent as AppButtonPanel;
+                                           AppButtonPanel parent = AppButtonPanel._this;
                                            if (parent != null) parent.ShowScrollButtons();
                                        }));
             
             Invalidate();
 
             // Inform the IndicatorLamp
-            ((AppButtonPanel)base.Parent).DispatchStateChange();
+            AppButtonPanel._this.DispatchStateChange();
         }
 
         /// <summary>

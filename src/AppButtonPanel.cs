@@ -68,7 +68,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
         private AppButton _lastButtonDown;
 
         //this is a static reference to the panel itself
-        private static AppButtonPanel _this = null;
+        internal static AppButtonPanel _this = null;
 
         //reference to the active/visible app
         private AppButton _visibleApp;

@@ -133,8 +133,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
             set
             {
                 // Re-selecting the page already shown does nothing, so the signal is not rewritten
-                // and the page is not deactivated and reactivated. RefreshPage assigns
-                // SelectedPage to itself and so also stops here.
+                // and the page is not deactivated and reactivated.
                 if (value == this.SelectedPage)
                 {
                     return;
@@ -688,9 +687,20 @@ namespace DRAVEVIO.Robotics.ProductionScreen
         /// </summary>
         internal void RefreshPage()
         {
-            // Because the setter returns when the value is unchanged, this self-assignment redraws
-            // nothing.
-            SelectedPage = SelectedPage;
+            // The setter returns when the value is unchanged and raises no page while the
+            // reorganize panel is active, so the selected page is raised here, with the arrow
+            // buttons above it when they show.
+            _widgetPages[_selectedWidgetPage].BringToFront();
+
+            if (_leftButton.Visible)
+            {
+                _leftButton.BringToFront();
+            }
+
+            if (_rightButton.Visible)
+            {
+                _rightButton.BringToFront();
+            }
         }
 
         /// <summary>

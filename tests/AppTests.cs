@@ -120,6 +120,19 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
         }
 
         [Fact]
+        public void AnAutoLaunchAppOnAPageNotShownPreloadsAndIsInstalled() {
+            AppInfo info = Host.App(11, typeof(AsyncApp));
+            info.AutoLaunch = true;
+            AsyncApp.Release.Set();
+            TestApp.Created.Clear();
+            using (Host host = new Host(Host.Setup(new[] { Host.App(1), info }))) {
+                AsyncApp app = (AsyncApp)TestApp.Created.Single();
+                Assert.Null(ProductionScreen.Apps.Single(b => b.AppInfo.Index == 11).Parent);
+                Assert.True(host.WaitFor(() => app.Installed));
+            }
+        }
+
+        [Fact]
         public void AHoldOnARunningAppOpensTheMenuAndCloseShutsTheAppDown() {
             using (Host host = new Host(Host.Setup(new[] { Host.App(1) }))) {
                 TestApp.Created.Clear();
@@ -153,17 +166,34 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
                 AppButton button = ProductionScreen.Apps.Single(b => b.AppInfo.Index == 1);
                 host.WriteSignal("alert1", 1);
                 Assert.True(button.IsInAlertState);
-                Assert.False(host.Frame.ItemBlinking);
+                Assert.True(host.Frame.ItemBlinking);
                 DRAVEVIO.Robotics.Tps.Windows.Forms.Button left = host.FindAll<DRAVEVIO.Robotics.Tps.Windows.Forms.Button>(host.Find<AppButtonPanel>()).First(b => b.Left == 0);
                 System.Drawing.Image normal = left.Image;
                 host.WriteSignal("error1", 1);
                 Assert.True(button.IsInErrorState);
                 Assert.NotSame(normal, left.Image);
                 Assert.True(host.Frame.ItemBlinking);
-                host.WriteSignal("alert1", 0);
                 host.WriteSignal("error1", 0);
+                Assert.True(host.Frame.ItemBlinking);
+                host.WriteSignal("alert1", 0);
                 Assert.False(host.Frame.ItemBlinking);
                 Assert.Same(normal, left.Image);
+            }
+        }
+
+        [Fact]
+        public void AnErrorOfAnAppOnAPageNotShownTurnsTheArrowsRedAndBlinksTheTaskBarItem() {
+            AppInfo info = Host.App(5);
+            info.ErrorSignalName = "error1";
+            using (Host host = new Host(Host.Setup(new[] { Host.App(1, typeof(SecondApp)), info }), SIGNALS)) {
+                Assert.Null(ProductionScreen.Apps.Single(b => b.AppInfo.Index == 5).Parent);
+                DRAVEVIO.Robotics.Tps.Windows.Forms.Button left = host.FindAll<DRAVEVIO.Robotics.Tps.Windows.Forms.Button>(host.Find<AppButtonPanel>()).First(b => b.Left == 0);
+                System.Drawing.Image normal = left.Image;
+                host.WriteSignal("error1", 1);
+                Assert.NotSame(normal, left.Image);
+                Assert.True(host.Frame.ItemBlinking);
+                host.WriteSignal("error1", 0);
+                Assert.False(host.Frame.ItemBlinking);
             }
         }
     }

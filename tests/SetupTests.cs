@@ -1,6 +1,7 @@
 namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
     using System.IO;
     using System.Linq;
+    using System.Windows.Forms;
     using Xunit;
 
     using DRAVEVIO.Robotics.ProductionScreen.Base;
@@ -39,6 +40,9 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
                 Assert.NotNull(host.Find<SelectedPanelIndicator>(widgets));
                 Assert.NotNull(host.Find<MemoryIndicatorControl>(widgets));
                 Assert.NotNull(host.Find<AppButtonPanel>());
+                Control close = host.Frame.Controls.OfType<DRAVEVIO.Robotics.Tps.Windows.Forms.TpsForm>().Single();
+                Control movable = host.FindAll<DRAVEVIO.Robotics.Tps.Windows.Forms.Button>(widgets).Single(x => x.Tag == null);
+                Assert.False(close.RectangleToScreen(close.ClientRectangle).IntersectsWith(movable.RectangleToScreen(movable.ClientRectangle)));
                 Assert.Equal("1", host.Signal("ProdScrIsRunning"));
                 Assert.Empty(host.Messages);
             }
@@ -59,6 +63,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
         public void ASetupThatCannotBeReadGivesTheLoadFailureMessage() {
             using (Host host = new Host("<ProductionSetup><Apps>")) {
                 Assert.Equal(new[] { "Failed to load the production screen setup." }, host.Messages);
+                Assert.Same(host.Frame, DRAVEVIO.Robotics.Tps.Windows.Forms.GTPUMessageBox.Open.Single().Parent);
                 Assert.Null(host.Find<WidgetPanel>());
             }
         }
@@ -100,9 +105,9 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
 
         [Fact]
         public void EachMergeProblemIsListedAndItsEntryDroppedOrMoved() {
-            ProjectInfo setup = Host.Setup(Enumerable.Range(1, 15).Select(i => Fake(i)).ToArray(), Host.Widget("W1", 1, 1, 1));
+            ProjectInfo setup = Host.Setup(Enumerable.Range(1, 15).Select(i => Fake(i)).ToArray(), NoSize(Host.Widget("W1", 1, 1, 1)));
             string addin = Xml(Host.Setup(new[] { Fake(3, "Y"), Fake(16, "X"), Fake(1, "Y") },
-                Host.Widget("W2", 1, 2, 1), Missing(Host.Widget("W3", 1, 5, 1)),
+                NoSize(Host.Widget("W2", 1, 1, 1)), Missing(Host.Widget("W3", 1, 5, 1)),
                 Host.Widget("W4", 1, 1, 2), Host.Widget("W4", 2, 1, 1)));
             using (Host host = new Host(setup, "", "addin.xml", addin)) {
                 string message = host.Messages.Single();
@@ -127,6 +132,11 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
 
         private static WidgetInfo Missing(WidgetInfo widget) {
             widget.TypeName = "Missing.Widget";
+            return widget;
+        }
+
+        private static WidgetInfo NoSize(WidgetInfo widget) {
+            widget.Size = System.Drawing.Size.Empty;
             return widget;
         }
 

@@ -142,6 +142,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
                 saved.LoadProjectFromFile(host.SetupFile);
                 Assert.Equal(2, saved.Widgets.Single(w => w.WidgetName == "A").PageId);
                 Assert.True(host.WaitFor(() => !WidgetReorganizePanel.Instance.Active));
+                Assert.Same(a.Widget.Parent, panel.Controls.OfType<WidgetPanelPage>().First());
                 movable.PerformClick();
                 Assert.False(ProductionScreen.IsWidgetsMovable);
             }

@@ -129,15 +129,22 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Base {
                 WidgetLoadError = true;
                 return;
             }
-            Rectangle cells = new Rectangle(widget.Position, widget.Size);
+            Rectangle cells = Cells(widget);
             if (_widgets.Exists(delegate(WidgetInfo w) {
-                return !same(w) && w.PageId == widget.PageId && cells.IntersectsWith(new Rectangle(w.Position, w.Size));
+                return !same(w) && w.PageId == widget.PageId && cells.IntersectsWith(Cells(w));
             })) {
                 OverlappingWidgetDetected = true;
                 return;
             }
             _widgets.RemoveAll(same);
             _widgets.Add(widget);
+        }
+
+        /// <summary>
+        /// The cells that a widget covers: at least one, also when its file gives no Size.
+        /// </summary>
+        private static Rectangle Cells(WidgetInfo widget) {
+            return new Rectangle(widget.Position, new Size(Math.Max(1, widget.Size.Width), Math.Max(1, widget.Size.Height)));
         }
         #endregion Merging END
 

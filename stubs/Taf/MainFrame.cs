@@ -1,7 +1,8 @@
 // Stand-in for the pendant's application framework host (TAF.exe): a small WinForms program that
 // creates the view named by TpsViewProductionScreen.dll's TacStartPanelInfo, installs and
-// activates it in its 640 x 390 client area, and gives it a task bar item, the framework close
-// button and the framework services (SiteServices).
+// activates it in its 640 x 390 client area under a top bar 45 pixels high (where the view puts its
+// close button), and gives it a task bar item, the framework close button and the framework
+// services (SiteServices).
 namespace DRAVEVIO.Robotics.WinCore.TPAppFwk {
     using System;
     using System.Drawing;
@@ -73,25 +74,25 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk {
 
         private void InitializeComponent() {
             Text = "TAF";
-            ClientSize = new Size(640, 430);
+            ClientSize = new Size(640, 475);
             FormBorderStyle = FormBorderStyle.FixedSingle;
             _client = new Panel();
-            _client.Bounds = new Rectangle(0, 0, 640, 390);
+            _client.Bounds = new Rectangle(0, 45, 640, 390);
             _desktop = new Label();
             _desktop.Text = "Desktop";
             _desktop.TextAlign = ContentAlignment.MiddleCenter;
             _desktop.Dock = DockStyle.Fill;
             _client.Controls.Add(_desktop);
             _item = new System.Windows.Forms.Button();
-            _item.Bounds = new Rectangle(0, 392, 200, 36);
+            _item.Bounds = new Rectangle(0, 437, 200, 36);
             _item.Click += delegate { ShowView(); };
             _leave = new System.Windows.Forms.Button();
             _leave.Text = "Desktop";
-            _leave.Bounds = new Rectangle(210, 392, 100, 36);
+            _leave.Bounds = new Rectangle(210, 437, 100, 36);
             _leave.Click += delegate { LeaveView(); };
             _closeButton = new System.Windows.Forms.Button();
             _closeButton.Text = "X";
-            _closeButton.Bounds = new Rectangle(590, 392, 46, 36);
+            _closeButton.Bounds = new Rectangle(590, 437, 46, 36);
             _closeButton.Click += delegate { CloseView(); };
             _blinkTimer = new Timer();
             _blinkTimer.Interval = 500;
@@ -134,6 +135,20 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk {
             } catch (Exception e) {
                 Console.Error.WriteLine("TAF: failed to load the view: " + e);
                 _view = null;
+            }
+        }
+
+        /// <summary>
+        /// The message boxes that the view showed before the window opened come onto it now.
+        /// </summary>
+        protected override void OnLoad(EventArgs e) {
+            base.OnLoad(e);
+            foreach (GTPUMessageBox box in GTPUMessageBox.Open) {
+                if (box.Parent == null) {
+                    box.Location = new Point((ClientSize.Width - box.Width) / 2, (ClientSize.Height - box.Height) / 2);
+                    Controls.Add(box);
+                    box.BringToFront();
+                }
             }
         }
 
