@@ -168,11 +168,26 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms {
                 host = Application.OpenForms[Application.OpenForms.Count - 1];
             }
             if (host != null) {
-                box.Location = new Point(Math.Max(0, (host.ClientSize.Width - box.Width) / 2), Math.Max(0, (host.ClientSize.Height - box.Height) / 2));
-                host.Controls.Add(box);
-                box.BringToFront();
+                box.PlaceOn(host);
             }
             Open.Add(box);
+        }
+
+        /// <summary>
+        /// Puts the boxes that were shown before any window was open on the window, centred.
+        /// </summary>
+        public static void PlaceOpenBoxesOn(Control host) {
+            foreach (GTPUMessageBox box in Open) {
+                if (box.Parent == null) {
+                    box.PlaceOn(host);
+                }
+            }
+        }
+
+        private void PlaceOn(Control host) {
+            Location = new Point(Math.Max(0, (host.ClientSize.Width - Width) / 2), Math.Max(0, (host.ClientSize.Height - Height) / 2));
+            host.Controls.Add(this);
+            BringToFront();
         }
 
         private void Button_Click(object sender, EventArgs e) {

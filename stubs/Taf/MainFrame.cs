@@ -143,13 +143,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk {
         /// </summary>
         protected override void OnLoad(EventArgs e) {
             base.OnLoad(e);
-            foreach (GTPUMessageBox box in GTPUMessageBox.Open) {
-                if (box.Parent == null) {
-                    box.Location = new Point((ClientSize.Width - box.Width) / 2, (ClientSize.Height - box.Height) / 2);
-                    Controls.Add(box);
-                    box.BringToFront();
-                }
-            }
+            GTPUMessageBox.PlaceOpenBoxesOn(this);
         }
 
         #region Task bar BEGIN
