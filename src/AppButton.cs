@@ -730,6 +730,14 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 			{
 				// Restore cursor
 				Cursor.Current = Cursors.Default;
+                // A start that made no app (it failed, or the app runs elsewhere) ends the loading
+                // look that CreateApp set up.
+                if (_app == null && _isLaunching)
+                {
+                    _isLaunching = false;
+                    _btnApplication.Enabled = true;
+                    Invalidate();
+                }
                 // Runs even when create or register fails, so the memory display always reflects
                 // the attempt.
                 ProductionScreen.Instance.UpdateMemoryStatus();
@@ -770,7 +778,8 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 			    if (autoStartMode)
 			    {
 			        // While launching, the button is disabled and painted with the load border.
-			        // PreLoadAsync undoes both once the preload is done.
+			        // PreLoadAsync undoes both once the preload is done, StartApplication when the
+			        // start fails.
 			        _isLaunching = true;
 			        _btnApplication.Enabled = false;
 			    }
@@ -803,8 +812,10 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 			}
 			catch(Exception ex)
 			{
-                // Any failure while creating the app leaves _app null, so the next
-                // StartApplication tries again rather than bringing a half-made app forward.
+                // Any failure while creating the app disposes it and leaves _app null, so the
+                // next StartApplication tries again rather than bringing a half-made app forward.
+                if (_app != null)
+                    _app.Dispose();
                 _app = null;
 
 				// The message shows only the last segment of the type name. For example,
@@ -832,8 +843,14 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 				}
 				catch(Exception ex)
 				{
-					// If any registration fails, the app is disposed. Entries already registered
-					// before the failure keep their cookies and are not unregistered here.
+					// If any registration fails, the entries registered before it are unregistered
+					// and the app is disposed.
+					foreach (ReferencedExecutable registered in _referencedExecutables)
+					{
+						if (registered == elem)
+							break;
+						ProductionScreen.Instance._tpsProdScrLaunch.UnregisterApp(registered.Cookie);
+					}
 					if (_app != null)
 					{
 						_app.Dispose();
@@ -884,7 +901,9 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 		    }
 		    catch (Exception ex)
 		    {
-                // Cleanup
+                // Cleanup: the app is unregistered and disposed, so the next start tries again.
+                foreach (ReferencedExecutable elem in _referencedExecutables)
+                    ProductionScreen.Instance._tpsProdScrLaunch.UnregisterApp(elem.Cookie);
                 if (_app != null)
                 {
                     _app.Dispose();
@@ -905,31 +924,41 @@ namespace DRAVEVIO.Robotics.ProductionScreen
         {
             // Runs on a thread-pool thread. PreloadAsync is called off the UI thread, and
             // everything that touches controls or finishes setup is marshalled back through
-            // Invoke.
-            if (_app != null && _app is IProdScrAsync)
+            // Invoke. A failure here, or a button disposed meanwhile, is reported rather than
+            // ending the program.
+            try
             {
-                ((IProdScrAsync)_app).PreloadAsync(ProductionScreen.Instance._tpsSite, _appInfo.InData);
-                // Invoke blocks this worker until the UI thread has run the block. It needs the
-                // control's handle to still exist at that point.
-                Invoke(new EventHandler((a,b) =>
-                                            {
-                                                ((IProdScrAsync)_app).PreloadAsyncDone(ProductionScreen.Instance._tpsSite, _appInfo.InData);
-                                                if (_app is ITpsViewSetup)
-                                                    ((ITpsViewSetup)_app).Install(ProductionScreen.Instance._tpsSite, _appInfo.InData);
-                                                if (_app is Taf.Base.ITacSetup)
-                                                    ((Taf.Base.ITacSetup)_app).Install(ProductionScreen.Instance._tpsSite, _appInfo.InData);
-                                                if (_loadingControl != null)
+                if (_app != null && _app is IProdScrAsync)
+                {
+                    ((IProdScrAsync)_app).PreloadAsync(ProductionScreen.Instance._tpsSite, _appInfo.InData);
+                    // Invoke blocks this worker until the UI thread has run the block. It needs the
+                    // control's handle to still exist at that point. The app may have been shut down
+                    // meanwhile, and then only the loading look ends.
+                    Invoke(new EventHandler((a,b) =>
                                                 {
-                                                    _loadingControl.Stop();
-                                                }
-                                                // Clearing _isLaunching and restoring the coloured
-                                                // image and the enabled state ends the loading look
-                                                // that CreateApp and RegisterApp set up.
-                                                _isLaunching = false;
-                                                _btnApplication.Image = _image;
-                                                _btnApplication.Enabled = true;
-                                                Invalidate();
-                                            }));
+                                                    if (_app is IProdScrAsync)
+                                                        ((IProdScrAsync)_app).PreloadAsyncDone(ProductionScreen.Instance._tpsSite, _appInfo.InData);
+                                                    if (_app is ITpsViewSetup)
+                                                        ((ITpsViewSetup)_app).Install(ProductionScreen.Instance._tpsSite, _appInfo.InData);
+                                                    if (_app is Taf.Base.ITacSetup)
+                                                        ((Taf.Base.ITacSetup)_app).Install(ProductionScreen.Instance._tpsSite, _appInfo.InData);
+                                                    if (_loadingControl != null)
+                                                    {
+                                                        _loadingControl.Stop();
+                                                    }
+                                                    // Clearing _isLaunching and restoring the coloured
+                                                    // image and the enabled state ends the loading look
+                                                    // that CreateApp and RegisterApp set up.
+                                                    _isLaunching = false;
+                                                    _btnApplication.Image = _image;
+                                                    _btnApplication.Enabled = true;
+                                                    Invalidate();
+                                                }));
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(this, "AppButton.PreLoadAsync", ex);
             }
         }
 		
@@ -1128,6 +1157,9 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 			catch (Exception ex)
 			{
 				ExceptionHandler.HandleException(this, "AppButton.FindReferencedExecutables", ex);
+				// A failed scan is not kept: this start fails and the next one scans again.
+				_referencedExecutables = null;
+				throw;
 			}
 			return _referencedExecutables;
 		}
@@ -1150,18 +1182,18 @@ namespace DRAVEVIO.Robotics.ProductionScreen
             // below is fixed. It must be unlocked after the copy back, or the bitmap stays locked.
             System.Drawing.Imaging.BitmapData data = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             IntPtr pixelStartAddress = data.Scan0;
-            // The byte count assumes three bytes per pixel with no row padding. For example, a
-            // 64x64 icon gives 64*64*3 = 12288 bytes.
-            int byteCount = bitmap.Width * bitmap.Height * 3;
+            // Each row is Stride bytes: three bytes per pixel, padded to a multiple of four. For
+            // example, a 64x64 icon gives 192*64 = 12288 bytes.
+            int byteCount = data.Stride * bitmap.Height;
             byte[] bytes = new Byte[byteCount];
 
             // This copies the data for actual manipulation since you can't perform the below in an unmanaged region
             Marshal.Copy(pixelStartAddress, bytes, 0, byteCount);
 
-            // Walks packed 24bpp rows as one contiguous run of Width*Height*3 bytes, so any
-            // per-row stride padding is not skipped. Each pixel is stored B,G,R. The loop stops
-            // before the last pixel, which keeps its colour.
-            for (var i = 0; i < bytes.Length-3; i = i + 3)
+            // Walks the Width*3 pixel bytes of each row and steps over the row's padding. Each
+            // pixel is stored B,G,R.
+            for (var row = 0; row < bitmap.Height; row++)
+            for (var i = row * data.Stride; i < row * data.Stride + bitmap.Width * 3; i = i + 3)
             {
                 var b = bytes[i];
                 var g = bytes[i+1];
@@ -1227,13 +1259,15 @@ namespace DRAVEVIO.Robotics.ProductionScreen
             // Cleanup after the application 
 			if (_app != null)
 			{
-				// Disposes the app but does not unregister its cookies. Those unregister calls
-				// happen only in ShutdownApp.
+				// Disposes the app and unregisters its cookies, so it can be started again.
 				_app.Dispose();
 				_app = null;
+				foreach (ReferencedExecutable elem in _referencedExecutables)
+					ProductionScreen.Instance._tpsProdScrLaunch.UnregisterApp(elem.Cookie);
 			}
 			
 			RunningState = false;
+			Invalidate();
 		}
         #endregion
     }

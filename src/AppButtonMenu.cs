@@ -24,7 +24,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
         {
             InitializeComponent();
             // Copies the image into a new Bitmap. The down and up handlers instead assign the
-            // resource image directly.
+            // resource image directly. The copies are disposed when the menu drops them.
             this.picBorder.Image = new Bitmap(ProductionScreen.ResourceManager.GetImage("GapMenuBorder.png"));
             this.picClose.Image = new Bitmap(ProductionScreen.ResourceManager.GetImage("GapCloseButtonSmall.png"));
         }
@@ -81,6 +81,8 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                     {
                         if (this.picClose != null)
                         {
+                            if (this.picClose.Image != null)
+                                this.picClose.Image.Dispose();
                             this.picClose.Dispose();
                             this.picClose = null;
                         }
@@ -99,6 +101,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 
                         if (this.picBorder != null)
                         {
+                            this.picBorder.Image.Dispose();
                             this.picBorder.Dispose();
                             this.picBorder = null;
                         }
@@ -188,6 +191,8 @@ namespace DRAVEVIO.Robotics.ProductionScreen
         {
             // The panel, label and icon are all wired to this handler, so pressing anywhere in the
             // menu shows the pressed icon.
+            if (picClose.Image != null)
+                picClose.Image.Dispose();
             picClose.Image = ProductionScreen.ResourceManager.GetImage("GapCloseButtonDownSmall.png");
             this.Invalidate();
         }

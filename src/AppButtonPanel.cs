@@ -114,13 +114,14 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
 
             if (noEmptySlots) {
                 apps.Sort((x, y) => x.Index.CompareTo(y.Index));
+                int slot = 0;
                 for (int i = 0; i < apps.Count; i++) {
                     if (apps[i].IsValid) {
-                        // Here the sorted list position decides the slot, not Index. With 4 apps
-                        // per page, the sixth entry (i = 5) goes to page 2, slot 1. An invalid
-                        // entry still uses up its position, so it leaves a gap.
-                        int page = (i / ProductionScreenSettings.NumberOfAppsPerPage) + 1;
-                        int buttonIndex = i % ProductionScreenSettings.NumberOfAppsPerPage;
+                        // Here the count of valid apps before this one decides the slot, not
+                        // Index. With 4 apps per page, the sixth valid app (slot 5) goes to page
+                        // 2, slot 1. An invalid entry takes no slot, so it leaves no gap.
+                        int page = (slot / ProductionScreenSettings.NumberOfAppsPerPage) + 1;
+                        int buttonIndex = slot++ % ProductionScreenSettings.NumberOfAppsPerPage;
                         if (!_buttons.ContainsKey(page)) {
                             _buttons.Add(page, new AppButton[ProductionScreenSettings.NumberOfAppsPerPage]);
                         }
@@ -715,6 +716,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
         private void AppButton_Up(object sender, MouseEventArgs e) {
             if (_mouseActions.MouseUp(MouseActionType.Click, sender, e)) {
                 OnSelected(EventArgs.Empty);
+                _lastButtonDown = null;
                 return;
             }
             // A release that is neither a click nor a swipe starts the app. The start is refused

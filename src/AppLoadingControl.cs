@@ -149,7 +149,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                     }
                 }
 
-                atrib = null;
+                atrib.Dispose();
             }
         }
 
@@ -162,7 +162,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                 Rectangle rect = new Rectangle(0, 0, IMAGE_WIDTH, IMAGE_HEIGHT);
                 g.DrawImage(image, rect, 0, 0, IMAGE_WIDTH, IMAGE_HEIGHT, GraphicsUnit.Pixel, atrib);
             }
-            atrib = null;
+            atrib.Dispose();
         }
 
         internal void SetBackground(Image image)

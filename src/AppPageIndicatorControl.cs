@@ -132,7 +132,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 
             e.Graphics.DrawImage(_bitmap, 0, 0);
 
-            atrib = null;
+            atrib.Dispose();
             base.OnPaint(e);
         }
     }

@@ -112,9 +112,9 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 
                                     if (_textMode)
                                     {
-                                        // Integer division by 1024 happens first, so N1 always
-                                        // shows ".0": a free value of 1536 shows as 1.0.
-                                        string str = string.Format("{0:N1} / {1:N1}", _free / 1024, _total / 1024);
+                                        // kB to MB with one decimal: a free value of 1536 shows
+                                        // as 1.5.
+                                        string str = string.Format("{0:N1} / {1:N1}", _free / 1024f, _total / 1024f);
                                         SizeF size = g.MeasureString(str, TpsFont.Font8);
                                         g.DrawString(str, TpsFont.Font8, brush, this.Width / 2 - size.Width / 2f, this.Height / 2 - size.Height / 2f);
                                     }
@@ -140,7 +140,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 
             e.Graphics.DrawImage(_bitmap, 0, 0);
 
-            atrib = null;
+            atrib.Dispose();
             base.OnPaint(e);
         }
 

@@ -260,15 +260,16 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
         
         #region ITacSetup Members BEGIN
         /// <summary>
-        /// Drops the running signal to 0 first so the controller sees the screen stop, then unhooks
-        /// every subscription made in Install with matching handler targets.
+        /// Unhooks the watchdog handler, then drops the running signal to 0 so the controller sees
+        /// the screen stop, then unhooks every other subscription made in Install with matching
+        /// handler targets.
         /// </summary>
         void ITacSetup.Uninstall() {
             if (_watchdog != null) {
-                _watchdog.Value = 0;
+                _watchdog.Changed -= new SignalChangedEventHandler(Watchdog_Changed);
             }
             if (_watchdog != null) {
-                _watchdog.Changed -= new SignalChangedEventHandler(Watchdog_Changed);
+                _watchdog.Value = 0;
             }
             if (_forceMainScreen != null) {
                 _forceMainScreen.Changed -= new SignalChangedEventHandler(ForceMainScreen_Changed);
@@ -306,10 +307,12 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
                 _watchdog.Value = 1;
             }
             _forceMainScreen = _controller.IOSystem.GetSignal(FORCEMAIN_SIGNAL) as DigitalSignal;
-            // GetLaunchServicesByReflection can return null; RegisterProdScr is called on the
-            // result without a check.
+            // GetLaunchServicesByReflection returns null when the host's launch services cannot be
+            // found; the screen then installs without them.
             _tpsProdScrLaunch = GetLaunchServicesByReflection();
-            _tpsProdScrLaunch.RegisterProdScr(this);
+            if (_tpsProdScrLaunch != null) {
+                _tpsProdScrLaunch.RegisterProdScr(this);
+            }
             _attention = new ProductionScreenAttention();
             TafReflector.SubscribeCategory(null, new TafReflectorEventHandler(ReflectorMessage), "TASK BAR ITEM", "PRODUCTION SCREEN");
             TafReflector.DecactivateTafCloseButton();

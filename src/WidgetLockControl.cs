@@ -204,7 +204,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                     }
                 }
 
-                imageAttributes = null;
+                imageAttributes.Dispose();
             }
         }
         #endregion
@@ -223,7 +223,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                 g.DrawImage(image, rectangle, 0, 0, IMAGE_WIDTH, IMAGE_HEIGHT, GraphicsUnit.Pixel, attributes);
             }
 
-            attributes = null;
+            attributes.Dispose();
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1001:TypesThatOwnDisposableFieldsShouldBeDisposable", 

@@ -327,6 +327,10 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                             _movableButton = null;
                         }
 
+                        // The two copies made for the movable button are the panel's own.
+                        _movableOnImage.Dispose();
+                        _movableOffImage.Dispose();
+
                         if (_tmrClosing != null)
                         {
                             _tmrClosing.Dispose();
@@ -427,7 +431,6 @@ namespace DRAVEVIO.Robotics.ProductionScreen
             this._selectedIndicator = new SelectedPanelIndicator();
             this._selectedIndicator.Location = new Point(490, 2);
             this._selectedIndicator.WidgetPageSelected += new WidgetPageSelectedHandler(this.WidgetPageSelected);
-            this._selectedIndicator.MouseDown += new MouseEventHandler(this.Any_MouseDown);
             // This call has no effect until the indicator has been added to Controls a few lines
             // below.
             _selectedIndicator.BringToFront();
@@ -482,9 +485,8 @@ namespace DRAVEVIO.Robotics.ProductionScreen
         /// </summary>
         public override void Uninstall()
         {
-            // These unsubscriptions mirror the subscriptions made in Install and in
-            // InitializeComponentEx. The indicator's MouseDown was added in InitializeComponentEx,
-            // so reinstalling without rebuilding the panel would not hook it again.
+            // These unsubscriptions mirror the subscriptions made in Install, so a later Install
+            // hooks them again.
             if (_widgetPageNumber != null)
             {
                 _widgetPageNumber.Changed -= this.WidgetPage_ValueChanged;
@@ -550,6 +552,12 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                     panel.Install(this, projectInfo.Grid);
                 }
 
+                // A panel left by an earlier Install is disposed, which also takes it off Controls.
+                if (_widgetReorganizePanel != null)
+                {
+                    _widgetReorganizePanel.Dispose();
+                }
+
                 _widgetReorganizePanel = new WidgetReorganizePanel();
                 _widgetReorganizePanel.Location = new Point(20, 30);
                 this.Controls.Add(_widgetReorganizePanel);
@@ -578,14 +586,19 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                 }
 
                 // _selectedWidgetPage starts at 0, which already reads as page 1, so this
-                // assignment returns early. Page 1 is therefore neither activated nor written to
-                // the signal here.
+                // assignment returns early: page 1 is activated by Activate, and written to the
+                // signal here, so the controller shows the page that is shown.
                 this.SelectedPage = 1;
+                if (_widgetPageNumber != null)
+                {
+                    _widgetPageNumber.GroupValue = 1;
+                }
 
                 this.MouseDown += this.Any_MouseDown;
                 _separatorUpPictureBox.MouseDown += this.Any_MouseDown;
                 _separatorDownPictureBox.MouseDown += this.Any_MouseDown;
                 _lblTitle.MouseDown += this.Any_MouseDown;
+                _selectedIndicator.MouseDown += this.Any_MouseDown;
             }
             catch
             {

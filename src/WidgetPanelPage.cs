@@ -643,14 +643,14 @@ namespace DRAVEVIO.Robotics.ProductionScreen
       {
         if (item.WidgetName == info.WidgetName)
         {
-          info.Widget.MouseDown -= new MouseEventHandler(Widget_MouseDown);
-          info.Widget.MouseUp -= new MouseEventHandler(Widget_MouseUp);
-          DisableMouseDown(info.Widget.Controls);
-          DisableMouseUp(info.Widget.Controls);
+          item.Widget.MouseDown -= new MouseEventHandler(Widget_MouseDown);
+          item.Widget.MouseUp -= new MouseEventHandler(Widget_MouseUp);
+          DisableMouseDown(item.Widget.Controls);
+          DisableMouseUp(item.Widget.Controls);
           // Returning right after Remove means the modified list is never enumerated again. The
           // hijacked delegates of the removed widget stay in the dictionaries.
           this._widgets.Remove(item);
-          Controls.Remove(info.Widget);
+          Controls.Remove(item.Widget);
           return true;
         }
       }
@@ -694,18 +694,17 @@ namespace DRAVEVIO.Robotics.ProductionScreen
           {
             using (Pen pen = new Pen(Color.LightGray))
             {
-              // Vertical lines are spaced by WidgetCellHeight and horizontal lines by
-              // WidgetCellWidth. This matches the widget layout only when the cell width and
-              // height are equal.
+              // Vertical lines are spaced by WidgetCellWidth and horizontal lines by
+              // WidgetCellHeight, as the widgets are placed.
               for (int i = 0; i < (Width / ProductionScreenSettings.WidgetCellWidth) + 1; i++)
               {
                 g.DrawLine
-                (pen, i * ProductionScreenSettings.WidgetCellHeight, 0, i * ProductionScreenSettings.WidgetCellHeight, Height);
+                (pen, i * ProductionScreenSettings.WidgetCellWidth, 0, i * ProductionScreenSettings.WidgetCellWidth, Height);
               }
               for (int i = 0; i < (Height / ProductionScreenSettings.WidgetCellHeight) + 1; i++)
               {
                 g.DrawLine
-                (pen, 0, i * ProductionScreenSettings.WidgetCellWidth, Width, i * ProductionScreenSettings.WidgetCellWidth);
+                (pen, 0, i * ProductionScreenSettings.WidgetCellHeight, Width, i * ProductionScreenSettings.WidgetCellHeight);
               }
               //sista raden
               g.DrawLine(pen, 0, Height - 1, Width - 1, Height - 1);

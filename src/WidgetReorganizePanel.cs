@@ -251,11 +251,11 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 								// draw panel rectangle
 								for (int i = 0; i < this.Width / ProductionScreenSettings.WidgetCellWidth + 1; i++)
 								{
-									gx.DrawLine(grayPen, i * ProductionScreenSettings.WidgetCellHeight, 0, i * ProductionScreenSettings.WidgetCellHeight, this.Height);
+									gx.DrawLine(grayPen, i * ProductionScreenSettings.WidgetCellWidth, 0, i * ProductionScreenSettings.WidgetCellWidth, this.Height);
 								}
 								for (int i = 0; i < this.Height / ProductionScreenSettings.WidgetCellHeight + 1; i++)
 								{
-									gx.DrawLine(grayPen, 0, i * ProductionScreenSettings.WidgetCellWidth, this.Width, i * ProductionScreenSettings.WidgetCellWidth);
+									gx.DrawLine(grayPen, 0, i * ProductionScreenSettings.WidgetCellHeight, this.Width, i * ProductionScreenSettings.WidgetCellHeight);
 								}
 								// bottom line
 								gx.DrawLine(grayPen, 0, this.Height - 1, this.Width - 1, this.Height - 1);
@@ -414,7 +414,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
         // paint the image
         g.DrawImage(image, destRect, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, imageAttributes);
       }
-      imageAttributes = null;
+      imageAttributes.Dispose();
     }
 
 		/// <summary>

@@ -45,14 +45,14 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
 
         [Fact]
         public void WithoutEmptySlotsAppsFollowEachOtherInIndexOrder() {
-            ProjectInfo setup = Host.Setup(new[] { Host.App(9), Host.App(3, typeof(SecondApp)), Host.App(0, typeof(ThirdApp)), Host.App(5, typeof(FourthApp)), Host.App(7, typeof(FifthApp)) });
+            ProjectInfo setup = Host.Setup(new[] { Host.App(9), Host.App(3, typeof(SecondApp)), Host.App(0, typeof(ThirdApp)), Host.App(5, typeof(FourthApp)), Host.App(7, typeof(FifthApp)), Host.App(11, typeof(SecondApp)) });
             setup.NoEmptyAppSlots = true;
             using (Host host = new Host(setup)) {
                 AppButtonPanel panel = host.Find<AppButtonPanel>();
                 Assert.Equal(2, panel.NumberOfPages);
-                Assert.Equal(new[] { 1, 1, 1, 2 }, new[] { 3, 5, 7, 9 }.Select(i => AppButtonPanel.GetPageNumber(ProductionScreen.Apps.Single(b => b.AppInfo.Index == i))));
-                Assert.Equal(new[] { 3, 5, 7 }, host.FindAll<AppButton>(panel).OrderBy(b => b.Left).Select(b => b.AppInfo.Index));
-                Assert.Equal(38 + 141, ProductionScreen.Apps.Single(b => b.AppInfo.Index == 3).Left);
+                Assert.Equal(new[] { 1, 1, 1, 1, 2 }, new[] { 3, 5, 7, 9, 11 }.Select(i => AppButtonPanel.GetPageNumber(ProductionScreen.Apps.Single(b => b.AppInfo.Index == i))));
+                Assert.Equal(new[] { 3, 5, 7, 9 }, host.FindAll<AppButton>(panel).OrderBy(b => b.Left).Select(b => b.AppInfo.Index));
+                Assert.Equal(38, ProductionScreen.Apps.Single(b => b.AppInfo.Index == 3).Left);
                 panel.SelectedPage = 0;
                 Assert.Equal(2, panel.SelectedPage);
                 panel.SelectedPage = 3;
@@ -88,10 +88,15 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
         [Fact]
         public void StartsPastTheRunningLimitAndFailingAppsGiveTheirMessage() {
             using (Host host = new Host(Host.Setup(new[] { Host.App(1), Host.App(2, typeof(SecondApp)), Host.App(3, typeof(ThirdApp)),
-                Host.App(4, typeof(FourthApp)), Host.App(5, typeof(FifthApp)), Host.App(6, typeof(FailingApp)) }))) {
+                Host.App(4, typeof(FourthApp)), Host.App(5, typeof(FifthApp)), Host.App(6, typeof(FailingApp)), Host.App(7, typeof(FailingInstallApp)) }))) {
                 Touch.Tap(ProductionScreen.Apps.Single(b => b.AppInfo.Index == 6));
                 Assert.StartsWith("Failed to create application 'FailingApp'.", host.Messages.Single());
                 Assert.False(ProductionScreen.Apps.Single(b => b.AppInfo.Index == 6).RunningState);
+                AppButton failingInstall = ProductionScreen.Apps.Single(b => b.AppInfo.Index == 7);
+                Touch.Tap(failingInstall);
+                Touch.Tap(failingInstall);
+                Assert.Equal(2, host.Messages.Count(m => m == "Failed to install application 'FailingInstallApp'."));
+                Assert.False(host.Frame.SiteServices.IsAppRunning(Host.ASSEMBLY, typeof(FailingInstallApp).FullName));
                 foreach (AppButton button in ProductionScreen.Apps.Where(b => b.AppInfo.Index <= 5)) {
                     Touch.Tap(button);
                 }
@@ -116,6 +121,38 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
                 Assert.True(app.Preloaded);
                 Assert.False(loading.Visible);
                 Assert.True(ProductionScreen.Apps.Single().RunningState);
+            }
+        }
+
+        [Fact]
+        public void AnAutoLaunchAppAlreadyRunningLeavesItsButtonUsable() {
+            AppInfo first = Host.App(1, typeof(AsyncApp)), again = Host.App(2, typeof(AsyncApp), "Again");
+            first.AutoLaunch = again.AutoLaunch = true;
+            AsyncApp.Release.Set();
+            using (Host host = new Host(Host.Setup(new[] { first, again }))) {
+                AppButton button = ProductionScreen.Apps.Single(b => b.AppInfo.Index == 2);
+                Assert.False(button.RunningState);
+                Assert.True(host.Find<DRAVEVIO.Robotics.Tps.Windows.Forms.Button>(button).Enabled);
+            }
+        }
+
+        [Fact]
+        public void ClosingAnAppWhilePreloadingEndsItsLoadingLook() {
+            AppInfo info = Host.App(1, typeof(AsyncApp));
+            info.AutoLaunch = true;
+            AsyncApp.Release.Reset();
+            TestApp.Created.Clear();
+            using (Host host = new Host(Host.Setup(new[] { info }))) {
+                AsyncApp app = (AsyncApp)TestApp.Created.Single();
+                AppButton button = ProductionScreen.Apps.Single();
+                Touch.Hold(host, button, 1200);
+                Control close = host.Find<DRAVEVIO.Robotics.Tps.Windows.Forms.TpsLabel>(host.Find<AppButtonMenu>());
+                Touch.Down(close);
+                Touch.Up(close);
+                AsyncApp.Release.Set();
+                Assert.True(host.WaitFor(() => !host.Find<AppLoadingControl>(button).Visible));
+                Assert.False(app.Installed);
+                Assert.True(host.Find<DRAVEVIO.Robotics.Tps.Windows.Forms.Button>(button).Enabled);
             }
         }
 
@@ -154,6 +191,20 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
                 Assert.True(app.IsDisposed);
                 Assert.False(host.Frame.SiteServices.IsAppRunning(Host.ASSEMBLY, typeof(TestApp).FullName));
                 Assert.False(button.RunningState);
+            }
+        }
+
+        [Fact]
+        public void AnAppThatClosesItselfCanBeStartedAgain() {
+            using (Host host = new Host(Host.Setup(new[] { Host.App(1) }))) {
+                TestApp.Created.Clear();
+                AppButton button = ProductionScreen.Apps.Single();
+                Touch.Tap(button);
+                TestApp.Created.Single().CloseMe();
+                Assert.False(button.RunningState);
+                Touch.Tap(button);
+                Assert.True(button.RunningState);
+                Assert.True(TestApp.Created.Last().Installed);
             }
         }
 

@@ -78,6 +78,15 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
         }
     }
 
+    /// <summary>
+    /// An app whose install fails.
+    /// </summary>
+    public class FailingInstallApp : TestApp, ITpsViewSetup {
+        public new bool Install(object sender, object data) {
+            throw new InvalidOperationException("no install for the test");
+        }
+    }
+
     public class FailingApp : TpsForm {
         public FailingApp() {
             throw new InvalidOperationException("no licence for the test");

@@ -145,6 +145,8 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
                 Assert.Same(a.Widget.Parent, panel.Controls.OfType<WidgetPanelPage>().First());
                 movable.PerformClick();
                 Assert.False(ProductionScreen.IsWidgetsMovable);
+                Assert.True(((WidgetPanelPage)a.Widget.Parent).RemoveWidget(saved.Widgets.Single(w => w.WidgetName == "A")));
+                Assert.Null(a.Widget.Parent);
             }
         }
 
