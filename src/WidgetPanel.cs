@@ -284,6 +284,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 
                         if (_separatorUpPictureBox != null)
                         {
+                            _separatorUpPictureBox.Image.Dispose();
                             _separatorUpPictureBox.Dispose();
 
                             _separatorUpPictureBox = null;
@@ -308,6 +309,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 
                         if (_leftButton != null)
                         {
+                            _leftButton.Image.Dispose();
                             _leftButton.Dispose();
 
                             _leftButton = null;
@@ -315,6 +317,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 
                         if (_rightButton != null)
                         {
+                            _rightButton.Image.Dispose();
                             _rightButton.Dispose();
 
                             _rightButton = null;
@@ -327,7 +330,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                             _movableButton = null;
                         }
 
-                        // The two copies made for the movable button are the panel's own.
+                        // The image copies made in the constructor are the panel's own.
                         _movableOnImage.Dispose();
                         _movableOffImage.Dispose();
 
