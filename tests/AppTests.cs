@@ -15,7 +15,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
     }
 
     /// <summary>
-    /// Jobs 8 to 12: the app buttons, starting, auto-launching and closing apps, and their signals.
+    /// The app buttons, starting, auto-launching and closing apps, and their signals.
     /// </summary>
     public class AppTests {
         private const string SIGNALS = "digital alert1 0\ndigital error1 0\n";

@@ -8,7 +8,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
     using DRAVEVIO.Robotics.Taf.Base;
 
     /// <summary>
-    /// Jobs 13 to 16: the memory indicator, closing, the watchdog and force-main signals, and leaving
+    /// The memory indicator, closing, the watchdog and force-main signals, and leaving
     /// the view and coming back.
     /// </summary>
     public class ScreenTests {

@@ -10,7 +10,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
     }
 
     /// <summary>
-    /// Jobs 1 to 3: the start, the setup file and the merging of new configurations.
+    /// The start, the setup file and the merging of new configurations.
     /// </summary>
     public class SetupTests {
         internal const string EXAMPLE = @"<?xml version=""1.0""?>

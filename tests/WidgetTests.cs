@@ -8,7 +8,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen.Tests {
     using DRAVEVIO.Robotics.Tps.Windows.Forms;
 
     /// <summary>
-    /// Jobs 4 to 7: the widgets, their bindings, their pages and moving them.
+    /// The widgets, their bindings, their pages and moving them.
     /// </summary>
     public class WidgetTests {
         private const string CONTROLLER = "digital di1 0\nrapid T_ROB1/MainModule/name Robot\n";
