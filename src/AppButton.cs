@@ -753,12 +753,12 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 				// Find reference to type with application
 				Type type = appAssembly.GetType(_appInfo.TypeName, false);
 				// Dynamically create object from type
-				object tmp = Activator.CreateInstance(type);
+				object instance = Activator.CreateInstance(type);
 				
 				// Check if we have a ITpsForm supporting class (TpsForm/TpsControl or TPUForm/TPUControl)
-				if (tmp != null && tmp is ITpsForm)
+				if (instance != null && instance is ITpsForm)
 				{
-                    _app = tmp as TpsControl;
+                    _app = instance as TpsControl;
 				}
 				else
 				{
@@ -785,7 +785,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 			    }
                     
                 // Find various information about the application to be started
-				FindReferencedExecutables(tmp, _appInfo.AssemblyName, _appInfo.TypeName);
+				FindReferencedExecutables(instance, _appInfo.AssemblyName, _appInfo.TypeName);
                 // Check if application or any of it visisible forms has already been started
                     
 				foreach (ReferencedExecutable elem in _referencedExecutables)
@@ -831,7 +831,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 			return true;
 		}
 		
-		private bool RegisterApp(bool autostartMode)
+		private bool RegisterApp(bool autoStartMode)
 		{
 			foreach (ReferencedExecutable elem in _referencedExecutables)
 			{
@@ -857,10 +857,10 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 						_app = null;
 					}
 
-					string[] tmp = _appInfo.TypeName.Split('.');
+					string[] typeParts = _appInfo.TypeName.Split('.');
 				    GTPUMessageBox.Show(null, null,
 				        ProductionScreen.ResourceManager.GetString("PRODSCR_REGISTER_APP_FAIL") +
-                        " '" + tmp[tmp.Length - 1] +"'.");
+                        " '" + typeParts[typeParts.Length - 1] +"'.");
 					ExceptionHandler.HandleException(this, "AppButton.StartApplication", ex);
 					return false;
 				}
@@ -871,7 +871,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
 
 		    try
 		    {
-		        if (autostartMode &&
+		        if (autoStartMode &&
 		            _app != null &&
 		            _app is IProdScrAsync)
 		        {
@@ -910,10 +910,10 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                     _app = null;
                 }
 
-		        string[] tmp = _appInfo.TypeName.Split('.');
+		        string[] typeParts = _appInfo.TypeName.Split('.');
 		        GTPUMessageBox.Show(null, null,
 		            ProductionScreen.ResourceManager.GetString("PRODSCR_INSTALL_APP_FAIL") +
-		            " '" + tmp[tmp.Length - 1] + "'.");
+		            " '" + typeParts[typeParts.Length - 1] + "'.");
 		        ExceptionHandler.HandleException(this, "AppButton.StartApplication", ex);
 		        return false;
 		    }

@@ -24,7 +24,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
         internal const string CURRENT_MODULE = "AppButtonPanel";
 
         //this is the name of the io signal that is used to control which page of apps that is showed when a app widget button is pressed
-        private const string IO_WIDGET_PAGE_SIGNAL = "ProdScrAppPage";
+        private const string IO_APP_PAGE_SIGNAL = "ProdScrAppPage";
 
         //How much pixels that the apps are moved from the left side initially
         private const int LEFT_OFFSET = 38;
@@ -195,9 +195,9 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
                     if (_this._visibleApp is ITpsViewActivation) {
                         (_this._visibleApp as ITpsViewActivation).Deactivate();
                     }
-                    ITacActivation test = _this._visibleApp as ITacActivation;
-                    if (test != null) {
-                        test.Deactivate();
+                    ITacActivation previous = _this._visibleApp as ITacActivation;
+                    if (previous != null) {
+                        previous.Deactivate();
                     }
                     _this._visibleApp.AppActive = false;
                 }
@@ -433,7 +433,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
 
             // The signal may be missing or may not be a group signal. In that case paging works
             // only from the screen and the IO write is skipped.
-            _appPageNumber = _controller.IOSystem.GetSignal(IO_WIDGET_PAGE_SIGNAL) as GroupSignal;
+            _appPageNumber = _controller.IOSystem.GetSignal(IO_APP_PAGE_SIGNAL) as GroupSignal;
             // This runs after the signal is looked up, so page 1 is written to the IO. The early
             // return means nothing is written if page 1 was already selected.
             SelectedPage = 1;
@@ -583,17 +583,17 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
                         }
                     }
                 }
-                var temp = new List<KeyValuePair<int, AppButton[]>>();
+                var sortedPages = new List<KeyValuePair<int, AppButton[]>>();
                 foreach (KeyValuePair<int, AppButton[]> pair in _buttons) {
-                    temp.Add(pair);
+                    sortedPages.Add(pair);
                 }
-                temp.Sort((x, y) => x.Key.CompareTo(y.Key));
+                sortedPages.Sort((x, y) => x.Key.CompareTo(y.Key));
                 int page = 1;
                 _buttons.Clear();
                 // Pages are renumbered 1..n in their old order. Slot positions inside each page
                 // are kept. For example, pages {1, 3, 4} become {1, 2, 3}. GetPageNumber and
                 // SelectedPage rely on these keys having no gaps.
-                temp.ForEach((x) => _buttons.Add(page++, x.Value));
+                sortedPages.ForEach((x) => _buttons.Add(page++, x.Value));
                 // The count is taken from the renumbered keys. It can be 0 when no valid app
                 // exists, and then the page indicator is hidden.
                 NumberOfPages = page - 1;

@@ -489,12 +489,12 @@ namespace DRAVEVIO.Robotics.ProductionScreen
     /// </summary>
     private void HijackMouseEventsVC(Control.ControlCollection inControl)
     {
-      FieldInfo FieldDontCare;
+      FieldInfo eventKeyField;
 
       foreach (Control control in inControl)
       {
-        FieldDontCare = typeof(Control).GetField("EventMouseDown", BindingFlags.NonPublic | BindingFlags.Static) ?? typeof(Control).GetField("MouseDownEvent", BindingFlags.NonPublic | BindingFlags.Static);
-        object key = FieldDontCare.GetValue(control);
+        eventKeyField = typeof(Control).GetField("EventMouseDown", BindingFlags.NonPublic | BindingFlags.Static) ?? typeof(Control).GetField("MouseDownEvent", BindingFlags.NonPublic | BindingFlags.Static);
+        object key = eventKeyField.GetValue(control);
         PropertyInfo p = control.GetType().GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance);
         System.ComponentModel.EventHandlerList myEventList = (System.ComponentModel.EventHandlerList)p.GetValue(control, null);
         if (myEventList[key] != null)
@@ -505,8 +505,8 @@ namespace DRAVEVIO.Robotics.ProductionScreen
         // RemoveHandler is called even when no handler exists; with a null value nothing is
         // removed.
         myEventList.RemoveHandler(key, myEventList[key]);
-        FieldDontCare = typeof(Control).GetField("EventMouseUp", BindingFlags.NonPublic | BindingFlags.Static) ?? typeof(Control).GetField("MouseUpEvent", BindingFlags.NonPublic | BindingFlags.Static);
-        key = FieldDontCare.GetValue(control);
+        eventKeyField = typeof(Control).GetField("EventMouseUp", BindingFlags.NonPublic | BindingFlags.Static) ?? typeof(Control).GetField("MouseUpEvent", BindingFlags.NonPublic | BindingFlags.Static);
+        key = eventKeyField.GetValue(control);
         p = control.GetType().GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance);
         myEventList = (System.ComponentModel.EventHandlerList)p.GetValue(control, null);
         if (myEventList[key] != null)
@@ -515,8 +515,8 @@ namespace DRAVEVIO.Robotics.ProductionScreen
           _mouseUps.Add(control, del);
         }
         myEventList.RemoveHandler(key, myEventList[key]);
-        FieldDontCare = typeof(Control).GetField("EventClick", BindingFlags.NonPublic | BindingFlags.Static) ?? typeof(Control).GetField("ClickEvent", BindingFlags.NonPublic | BindingFlags.Static);
-        key = FieldDontCare.GetValue(control);
+        eventKeyField = typeof(Control).GetField("EventClick", BindingFlags.NonPublic | BindingFlags.Static) ?? typeof(Control).GetField("ClickEvent", BindingFlags.NonPublic | BindingFlags.Static);
+        key = eventKeyField.GetValue(control);
         p = control.GetType().GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance);
         myEventList = (System.ComponentModel.EventHandlerList)p.GetValue(control, null);
         if (myEventList[key] != null)
