@@ -246,12 +246,12 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
                 // back and the buttons are not laid out again.
                 if (value == SelectedPage)
                     return;
-                int page = (value);
+                int page = value;
                 page = page < 1 ? NumberOfPages : page;
                 // Out-of-range values wrap around: below 1 goes to the last page and above
                 // NumberOfPages goes to page 1. With 3 pages, 0 becomes 3 and 4 becomes 1, so
                 // scrolling left from page 1 lands on the last page.
-                page = page <= NumberOfPages ? page : page = 1;
+                page = page <= NumberOfPages ? page : 1;
                 _activePage = page;
                 ShowAppButtons();
                 ShowScrollButtons();

@@ -154,7 +154,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
             Color color; 
             // Float division gives a fractional ratio; for example 300 free of 1000 total is 0.3,
             // which shows orange.
-            float ratio = (float) _free / (float) _total;
+            float ratio = (float) _free / _total;
             if (ratio < CRITICAL_LEVEL)
             {
                 color = Color.Red;

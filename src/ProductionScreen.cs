@@ -526,16 +526,16 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
                 } catch (Exception e) {
                     String msg = ResourceManager.GetString("PRODSCR_CREATE_WIDGET_FAIL") + " '" + wi.WidgetName + "'.";
                     if (e is ProductionScreenVersionException) {
-                        string detail = String.Format((string)ResourceManager.GetString("PRODSCR_ASSEMBLY_ILLEGAL_VERSION"), wi.AssemblyName);
+                        string detail = String.Format(ResourceManager.GetString("PRODSCR_ASSEMBLY_ILLEGAL_VERSION"), wi.AssemblyName);
                         msg = String.Format("{0}\n\n{1}", msg, detail);
                     } else if (e is ProductionScreenTypeException) {
-                        string detail = String.Format((string)ResourceManager.GetString("PRODSCR_WIDGET_ILLEGAL_TYPE"));
+                        string detail = String.Format(ResourceManager.GetString("PRODSCR_WIDGET_ILLEGAL_TYPE"));
                         msg = String.Format("{0}\n\n{1}", msg, detail);
                     } else if (assem == null) {
-                        string detail = String.Format((string)ResourceManager.GetString("PRODSCR_ASSEMBLY_NOT_FOUND"), wi.AssemblyName);
+                        string detail = String.Format(ResourceManager.GetString("PRODSCR_ASSEMBLY_NOT_FOUND"), wi.AssemblyName);
                         msg = String.Format("{0}\n\n{1}", msg, detail);
                     } else if (t == null) {
-                        string detail = String.Format((string)ResourceManager.GetString("PRODSCR_TYPE_NOT_FOUND"), wi.TypeName);
+                        string detail = String.Format(ResourceManager.GetString("PRODSCR_TYPE_NOT_FOUND"), wi.TypeName);
                         msg = String.Format("{0}\n\n{1}", msg, detail);
                     }
                     ErrorHandler.AddErrorMessage(CURRENT_MODULE, String.Format("Faulty widget configuration: {0}", wi));

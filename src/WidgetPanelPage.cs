@@ -314,7 +314,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
                   reason = "Missing value";
                   break;
               }
-              GTPUMessageBox.Show(null as Control, null as MessageBoxEventHandler,
+              GTPUMessageBox.Show(null, null,
                 String.Format("{0} '{1}'.\n\n{2}: {3}", "Failed to bind value for widget", info.WidgetName,
                   reason, reasonException.DataName), "ProductionScreen", MessageBoxIcon.Hand, MessageBoxButtons.OK);
             }
@@ -348,7 +348,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
           // Deactivate and Uninstall still visit it.
           info.Widget.Visible = false;
           ErrorHandler.AddErrorMessage(CURRENT_MODULE_NAME, ex);
-          GTPUMessageBox.Show(null as Control, null as MessageBoxEventHandler,
+          GTPUMessageBox.Show(null, null,
             String.Format("{0} '{1}'.\n\n{2}", ProductionScreen.ResourceManager.GetString("PRODSCR_INSTALL_WIDGET_FAIL"), info.WidgetName, ex.Message),
             "ProductionScreen", MessageBoxIcon.Hand, MessageBoxButtons.OK);
         }
@@ -390,7 +390,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
         }
         catch (Exception ex)
         {
-          GTPUMessageBox.Show(null as Control, null as MessageBoxEventHandler,
+          GTPUMessageBox.Show(null, null,
             ProductionScreen.ResourceManager.GetString("PRODSCR_DEACTIVATE_WIDGET_FAIL") + " '" + info.TypeName + "'.");
           ExceptionHandler.HandleException(this, "WidgetPanel.Deactivate", ex);
         }
@@ -418,7 +418,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
         }
         catch (Exception ex)
         {
-          GTPUMessageBox.Show(null as Control, null as MessageBoxEventHandler,
+          GTPUMessageBox.Show(null, null,
             ProductionScreen.ResourceManager.GetString("PRODSCR_ACTIVATE_WIDGET_FAIL") + " '" + info.TypeName + "'.");
           ExceptionHandler.HandleException(this, "WidgetPanel.Activate", ex);
         }
