@@ -41,8 +41,6 @@ namespace DRAVEVIO.Robotics.ProductionScreen
             _loadingImage2 = rm.GetImage("GapLoading2.png");
             _loadingImage2 = _loadingImage2 == null ? new Bitmap(IMAGE_WIDTH, IMAGE_HEIGHT) : _loadingImage2;
 
-            rm = null;
-
             _tmrLoading = new System.Windows.Forms.Timer();
             _tmrLoading.Interval = TIMER_INTERVAL;
             _tmrLoading.Tick += new EventHandler(TmrLoading_Tick);

@@ -93,8 +93,6 @@ namespace DRAVEVIO.Robotics.ProductionScreen
         
         protected override void OnPaint(PaintEventArgs e)
         {
-            ImageAttributes atrib = new ImageAttributes();
-            atrib.SetColorKey(Color.Magenta, Color.Magenta);
             if (_bitmap == null)
             {
                 using (Bitmap bitmap = new Bitmap(this.Width, this.Height))
@@ -139,8 +137,6 @@ namespace DRAVEVIO.Robotics.ProductionScreen
             }
 
             e.Graphics.DrawImage(_bitmap, 0, 0);
-
-            atrib.Dispose();
             base.OnPaint(e);
         }
 

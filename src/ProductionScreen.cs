@@ -464,8 +464,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
             if (_projectSetup == null) {
                 _projectSetup = new ProjectInfo();
             }
-            bool res = merger.ConfigurationCheck(_projectSetup);
-            if (!res) {
+            if (!merger.ConfigurationCheck(_projectSetup)) {
                 StringBuilder sb = new StringBuilder();
                 sb.Append(ResourceManager.GetString("PRODSCR_MERGE_ERRORS")).Append("\n");
                 if (merger.DuplicateAppsDetected) {

@@ -81,7 +81,6 @@ namespace DRAVEVIO.Robotics.ProductionScreen
             TpsResourceManager resourceManager = new TpsResourceManager();
             _lockImage = resourceManager.GetImage("GapLock.png");
             _lockImageInverted = resourceManager.GetImage("GapLockInverted.png");
-            resourceManager = null;
 
             // With the defaults the lock toggles every 300 ms and stops after the 9th tick: 9 x
             // 300 = 2700 ms in total.

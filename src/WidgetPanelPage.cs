@@ -753,8 +753,7 @@ namespace DRAVEVIO.Robotics.ProductionScreen
       Point controlPosition = new Point();
       if (info != null)
       {
-        Point offset = new Point();
-        offset = CalculateControlOffset(senderControl, offset);
+        Point offset = CalculateControlOffset(senderControl, new Point());
         controlPosition.X = offset.X + e.X;
         controlPosition.Y = offset.Y + e.Y;
       }
