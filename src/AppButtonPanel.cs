@@ -615,10 +615,10 @@ namespace DRAVEVIO.Robotics.ProductionScreen {
                         if (pair.Value[i] != null) {
                             pair.Value[i].Parent = this;
                             pair.Value[i].Visible = true;
-                            // The 76 pixels are the LEFT_OFFSET of 38 on both sides. The remaining
-                            // width is split evenly into slots. At a width of 640 with 4 apps per
-                            // page, slot 2 is at 38 + 2*141 = 320.
-                            int x = LEFT_OFFSET + i * ((Size.Width - 76) / ProductionScreenSettings.NumberOfAppsPerPage);
+                            // LEFT_OFFSET is kept free on both sides. The remaining width is split
+                            // evenly into slots. At a width of 640 with 4 apps per page, slot 2 is at
+                            // 38 + 2*141 = 320.
+                            int x = LEFT_OFFSET + i * ((Size.Width - 2 * LEFT_OFFSET) / ProductionScreenSettings.NumberOfAppsPerPage);
                             pair.Value[i].Location = new Point(x, 0);
                         }
                     } else {
